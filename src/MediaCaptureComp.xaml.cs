@@ -1,24 +1,17 @@
 using System;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
-using Windows.Foundation;
-using Windows.Foundation.Collections;
 using Windows.Media.Capture;
 using Windows.Media.MediaProperties;
 using Windows.Storage;
 using Windows.Storage.FileProperties;
-using Windows.Storage.Streams;
 using Windows.UI.Core;
 using Windows.UI.Popups;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
-using Windows.UI.Xaml.Navigation;
 using MediaCaptureComp;
-using Windows.UI.Input.Inking;
-using Microsoft.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 
 namespace MediaCaptureComp
@@ -26,6 +19,9 @@ namespace MediaCaptureComp
     public sealed partial class CameraCapturePage : UserControl, IMediaCapturerClass
     {
         private MediaCapture _mediaCap;
+        private StorageFolder _outFolder;
+        private StorageFile _currentVideo;
+        private const StreamingCaptureMode CaptureMode = StreamingCaptureMode.AudioAndVideo;
         private Boolean _externalControl;
         public Boolean isRecording { get { return _currentVideo != null; } }
 
