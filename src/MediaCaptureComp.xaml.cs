@@ -19,7 +19,7 @@ namespace MediaCaptureComp
     public sealed partial class CameraCapturePage : UserControl, IMediaCapturerClass
     {
         private MediaCapture _mediaCap;
-        private StorageFolder _outFolder;
+        private Task<StorageFolder> _outFolder;
         private StorageFile _currentVideo;
         private const StreamingCaptureMode CaptureMode = StreamingCaptureMode.AudioAndVideo;
         private Boolean _externalControl;
@@ -54,9 +54,9 @@ namespace MediaCaptureComp
                 this.lstDevices.SelectedIndex = 0;
             }
         }
-        private async void SetOutputFolder(string outFolder)
+        private void SetOutputFolder(string outFolder)
         {
-            _outFolder = await StorageFolder.GetFolderFromPathAsync(outFolder);
+            _outFolder = StorageFolder.GetFolderFromPathAsync(outFolder).AsTask();
         }
         private async void NewMediaCap()
         {
@@ -105,13 +105,20 @@ namespace MediaCaptureComp
         {
             this.btnPhotoCap.IsEnabled = false;
             this.btnVideoCap.IsEnabled = false;
-            await TakeAPhoto();
+            try
+            {
+                await TakeAPhoto();
+            }
+            catch (Exception Exp1)
+            {
+                MessBox($"Capture Error : {Exp1.Message}");
+            }
             this.btnPhotoCap.IsEnabled = true;
             this.btnVideoCap.IsEnabled = true;
         }
         private async Task TakeAPhoto()
         {
-            var mediaFile = await _outFolder.CreateFileAsync(DateTime.Now.Ticks.ToString() + ".jpg", CreationCollisionOption.GenerateUniqueName);
+            var mediaFile = await (await _outFolder).CreateFileAsync(DateTime.Now.Ticks.ToString() + ".jpg", CreationCollisionOption.GenerateUniqueName);
             await _mediaCap.CapturePhotoToStorageFileAsync(ImageEncodingProperties.CreateJpeg(), mediaFile);
             await AddPreview(mediaFile);
         }
@@ -152,7 +159,17 @@ namespace MediaCaptureComp
                 else
                 {
                     this.btnPhotoCap.IsEnabled = false;
-                    await StartVideoRecording();
+                    try
+                    {
+                        await StartVideoRecording();
+                    }
+                    catch (Exception Exp1)
+                    {
+                        MessBox($"Capture Error : {Exp1.Message}");
+                        _currentVideo = null;
+                        this.btnVideoCap.Visibility = Visibility.Visible;
+                        this.btnPhotoCap.IsEnabled = true;
+                    }
                 }
             }
 
@@ -168,7 +185,7 @@ namespace MediaCaptureComp
         private async Task StartVideoRecording()
         {
             this.btnVideoCap.Visibility = Visibility.Collapsed;
-            var mediaFile = await _outFolder.CreateFileAsync(DateTime.Now.Ticks.ToString() + ".mp4", CreationCollisionOption.GenerateUniqueName);
+            var mediaFile = await (await _outFolder).CreateFileAsync(DateTime.Now.Ticks.ToString() + ".mp4", CreationCollisionOption.GenerateUniqueName);
             _currentVideo = mediaFile;
             await _mediaCap.StartRecordToStorageFileAsync(MediaEncodingProfile.CreateMp4(VideoEncodingQuality.Auto), mediaFile);
             this.btnVideoCap_stop.Visibility = Visibility.Visible;
@@ -193,14 +210,15 @@ namespace MediaCaptureComp
         
         public async void ShutDown()
         {
-            if (_mediaCap != null)
+            var mediaCap = _mediaCap;
+            if (mediaCap != null)
             {
                 if (isRecording)
                 {
                     await StopRecordingVideo();
                     this.btnPhotoCap.IsEnabled = true;
                 }
-                _mediaCap.Dispose();
+                mediaCap.Dispose();
             }
         }
 

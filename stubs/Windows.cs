@@ -146,6 +146,11 @@ namespace Windows.Storage
 
         public async Task<StorageItemThumbnail> GetScaledImageAsThumbnailAsync(ThumbnailMode mode, uint requestedSize, ThumbnailOptions options) => new StorageItemThumbnail(Path);
     }
+
+    public static class WindowsRuntimeSystemExtensions
+    {
+        public static Task<TResult> AsTask<TResult>(this Task<TResult> source) => source;
+    }
 }
 
 namespace Windows.Storage.FileProperties

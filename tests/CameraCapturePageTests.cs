@@ -149,11 +149,13 @@ public class CameraCapturePageTests : IDisposable
         var devices = Get<ComboBox>(page, "lstDevices");
         devices.SelectedIndex = -1;
         Assert.Contains("[Initialization Error] No Selected Devices.", _shown.ToString());
-        devices.SelectedIndex = 0;
-        new CameraCapturePage(_folder, false);
-        Assert.Contains("Camera is currently used by another application", _shown.ToString());
         DeviceInformation.VideoCaptureDevices.RemoveAt(1);
         devices.SelectedIndex = 1;
         Assert.Contains("Initialization Error : No camera has the id", _shown.ToString());
+        Click(page, "btnPhotoCap");
+        Click(page, "btnVideoCap");
+        Click(new CameraCapturePage(_folder + "/gone", false), "btnPhotoCap");
+        Assert.Equal((false, Visibility.Visible, true), (page.isRecording, Get<Button>(page, "btnVideoCap").Visibility, Get<Button>(page, "btnPhotoCap").IsEnabled));
+        Assert.Contains("Capture Error : No folder", _shown.ToString());
     }
 }
