@@ -11,7 +11,6 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
-using MediaCaptureComp;
 using Windows.UI.Xaml.Input;
 
 namespace MediaCaptureComp
@@ -25,8 +24,7 @@ namespace MediaCaptureComp
         private Boolean _externalControl;
         public Boolean isRecording { get { return _currentVideo != null; } }
 
-        public CameraCapturePage([System.Runtime.InteropServices.In] string outFolder
-                                , [System.Runtime.InteropServices.In] Boolean ExternalControl)
+        public CameraCapturePage(string outFolder, Boolean ExternalControl)
         {
             _currentVideo = null;
             _externalControl = ExternalControl;
@@ -66,7 +64,7 @@ namespace MediaCaptureComp
                 return;
             }
             //Set up stream capture
-            _mediaCap = new Windows.Media.Capture.MediaCapture();
+            _mediaCap = new MediaCapture();
             var settings = new MediaCaptureInitializationSettings
             {
                 VideoDeviceId = ((DeviceInformation)lstDevices.SelectedItem).Id,
@@ -81,7 +79,7 @@ namespace MediaCaptureComp
                                           () => { CaptureElmnt.Source = _mediaCap; });
                 await _mediaCap.StartPreviewAsync();
             }
-            catch (UnauthorizedAccessException UEx)
+            catch (UnauthorizedAccessException)
             {
                 MessBox("Camera is currently used by another application");
                 return;
