@@ -137,14 +137,14 @@ namespace MediaCaptureComp
         {
             var Gd = new Grid();
             Gd.Children.Add(img);
-            SymbolIcon bt = new SymbolIcon(isVideo ? Symbol.Video : Symbol.Pictures)
+            SymbolIcon icon = new SymbolIcon(isVideo ? Symbol.Video : Symbol.Pictures)
             {
                 VerticalAlignment = VerticalAlignment.Top,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Height = 50,
                 Width = 50
             };
-            Gd.Children.Add(bt);
+            Gd.Children.Add(icon);
             return Gd;
         }
         private async void ButtonVideo_Click(object sender, RoutedEventArgs e)
